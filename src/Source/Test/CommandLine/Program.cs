@@ -261,7 +261,7 @@ namespace TortaTec.ManagedAddIns.CommandLine
 				if (progId=="VisualStudio.DTE.7") {
 					try 
 					{
-						return new EnvDTE.DTEClass();
+						return (EnvDTE.DTE)new EnvDTE.DTEClass();
 					} 
 					catch (COMException) 
 					{

@@ -1,0 +1,7 @@
+namespace TortaTec.ManagedAddIns.CommandLine.Processes 
+{
+	public interface IProcessInfoHelper
+	{
+		ProcessInfo[] GetProcessInfos();
+	}
+}
