@@ -42,6 +42,7 @@ namespace TortaTec.ManagedAddIns.CommandLine.Tests
 					Form dialog = Application.OpenForms[0];
 					titles.Add(dialog.Text);
 					DialogResult answer = answers.Count > 0 ? answers.Dequeue() : DialogResult.Cancel;
+					// the last Retry comes after the user has closed the process
 					if (answers.Count == 0 && answer == DialogResult.Retry) {
 						process.Kill();
 						process.WaitForExit();
