@@ -8,6 +8,7 @@ namespace TortaTec.ManagedAddIns.CommandLine.Processes
 	public class ProcessApiProcessInfoHelper : IProcessInfoHelper
 	{
 		private const int MAX_PATH = 260;
+		private static readonly IntPtr INVALID_HANDLE_VALUE = new IntPtr(-1);
 
 		[DllImport("kernel32.dll", SetLastError=true)]
 		private static extern IntPtr CreateToolhelp32Snapshot(Toolhelp32Flags flags, IntPtr processId);
@@ -27,7 +28,7 @@ namespace TortaTec.ManagedAddIns.CommandLine.Processes
 			ProcessEntry entry = new ProcessEntry();
 			try {
 				snapshotHandle = CreateToolhelp32Snapshot(Toolhelp32Flags.SnapAll, IntPtr.Zero);
-				if (snapshotHandle == IntPtr.Zero)
+				if (snapshotHandle == IntPtr.Zero || snapshotHandle == INVALID_HANDLE_VALUE)
 					throw new ApplicationException("Didn't get handle from CreateToolhelp32Snapshot");
 				entry.Size = (uint)Marshal.SizeOf(typeof(ProcessEntry));
 				int result = Process32First(snapshotHandle, ref entry);
@@ -51,7 +52,7 @@ namespace TortaTec.ManagedAddIns.CommandLine.Processes
 					result = Process32Next(snapshotHandle, ref entry);
 				}
 			} finally {
-				if (snapshotHandle != IntPtr.Zero)
+				if (snapshotHandle != IntPtr.Zero && snapshotHandle != INVALID_HANDLE_VALUE)
 					CloseHandle(snapshotHandle);
 			}
 			return (ProcessInfo[])infos.ToArray(typeof(ProcessInfo));
@@ -68,7 +69,7 @@ namespace TortaTec.ManagedAddIns.CommandLine.Processes
 			public uint Size;
 			public uint Usage;
 			public uint ProcessId;
-			public uint DefaultHeapId;
+			public UIntPtr DefaultHeapId;
 			public uint ModuleId;
 			public uint Threads;
 			public uint ParentProcessId;
