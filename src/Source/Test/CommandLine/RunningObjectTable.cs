@@ -39,8 +39,7 @@ namespace TortaTec.ManagedAddIns.CommandLine
 						if (runningObjectName.StartsWith(prefix)) {
 							object runningObjectVal;
 							runningObjectTable.GetObject(monikers[0], out runningObjectVal);
-							object rf = runningObjectVal;
-							list.Add(rf);
+							list.Add(runningObjectVal);
 						}
 					} 
 					catch (Exception ex)
