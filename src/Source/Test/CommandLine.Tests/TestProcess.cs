@@ -2,6 +2,10 @@ using System;
 using System.Diagnostics;
 using System.IO;
 
+// The tests start and kill processes while others list them. Under Mono, DiagnosticsProcessInfoHelper throws when a
+// process exits during the listing, so they run one at a time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace TortaTec.ManagedAddIns.CommandLine.Tests
 {
 	/// <summary>
